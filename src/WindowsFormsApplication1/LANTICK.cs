@@ -180,6 +180,7 @@ namespace WindowsFormsApplication1
                     break;                
             } 
             while (true);
+            response.Close();
             
             return strB;
         }
