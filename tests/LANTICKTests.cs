@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -135,6 +136,29 @@ namespace WindowsFormsApplication1.Tests
                     wrong.Stop();
                     missing.Stop();
                     shortReply.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void PEDSTemperatureIsReadWithAPoint()
+        {
+            CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-US");
+            using (Module module = new Module("<response><prod_name>PE-DS</prod_name><in>00000000</in><out>00000000</out><on>0</on>"
+                + "<temp1>23.5</temp1><counter1>42</counter1></response>"))
+            {
+                LANTICK lantick = new LANTICK(module.IP, "admin", "secret");
+                lantick.Start();
+                try
+                {
+                    WaitFor(() => lantick.ModuleCounter[0] == 42);
+                    Assert.Equal(23.5, lantick.ModuleTemp);
+                }
+                finally
+                {
+                    lantick.Stop();
+                    CultureInfo.DefaultThreadCurrentCulture = culture;
                 }
             }
         }

@@ -6,6 +6,7 @@ using System.Net;
 using System.IO;
 using System.Threading;
 using System.Xml;
+using System.Globalization;
 
 namespace WindowsFormsApplication1
 {
@@ -111,9 +112,7 @@ namespace WindowsFormsApplication1
                             ModuleON = row["on"].InnerText;
                             if (ModuleName.Contains("PE-DS"))
                             {
-                                // Double.Parse uses the current culture, so swapping the point for
-                                // a comma expects a comma decimal separator.
-                                ModuleTemp = Double.Parse(row["temp1"].InnerText.ToString().Replace('.', ','));
+                                ModuleTemp = Double.Parse(row["temp1"].InnerText.ToString(), CultureInfo.InvariantCulture);
                                 ModuleCounter[0] = int.Parse(row["counter1"].InnerText);
                             }
                             if (ModuleName.Contains("PE-4-4") || ModuleName.Contains("PE-8-0") || ModuleName.Contains("PE-0-8"))
