@@ -76,24 +76,17 @@ namespace WindowsFormsApplication1
         //--------------------------------------------------------------------------------------
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            string MSG;
-            
             while (!bw.CancellationPending)
             {
-                MSG = "";
-
                 try
                 {                    
                     //http read 
-                    MSG = GetDataFromLanTick(IP, USERNAME, PASSWORD).ToString();
-                    Msg = MSG;
+                    Msg = GetDataFromLanTick(IP, USERNAME, PASSWORD).ToString();
                     // ReadGood counts completed downloads; a later parse failure also increments
                     // ReadBad for the same poll.
                     ReadGood++;
                     
                     //  xml processing   
-                    string RAWMSG;                                       
-                    RAWMSG = ""; 
                     // Replies of ten characters or fewer skip parsing and keep the previous
                     // states.
                     if (Msg.Length > 10)
@@ -112,7 +105,7 @@ namespace WindowsFormsApplication1
                             ModuleON = row["on"].InnerText;
                             if (ModuleName.Contains("PE-DS"))
                             {
-                                ModuleTemp = Double.Parse(row["temp1"].InnerText.ToString(), CultureInfo.InvariantCulture);
+                                ModuleTemp = Double.Parse(row["temp1"].InnerText, CultureInfo.InvariantCulture);
                                 ModuleCounter[0] = int.Parse(row["counter1"].InnerText);
                             }
                             if (ModuleName.Contains("PE-4-4") || ModuleName.Contains("PE-8-0") || ModuleName.Contains("PE-0-8"))
@@ -163,7 +156,6 @@ namespace WindowsFormsApplication1
             byte[] buf = new byte[8192];            
             HttpWebResponse response = (HttpWebResponse)myHttpWebRequest.GetResponse();            
             Stream responseStream = response.GetResponseStream();            
-            string tempString = null;                        
             Thread.Sleep(200);            
             int count = 0;                       
             do
@@ -171,8 +163,7 @@ namespace WindowsFormsApplication1
                 count = responseStream.Read(buf, 0, buf.Length);                
                 if (count != 0)                
                 {                    
-                    tempString = Encoding.ASCII.GetString(buf, 0, count);                    
-                    strB.Append(tempString);                
+                    strB.Append(Encoding.ASCII.GetString(buf, 0, count));                
                 }                
                 
                 if (count <= 0)                   
