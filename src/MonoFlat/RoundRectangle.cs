@@ -17,10 +17,10 @@ namespace MonoFlat
             GraphicsPath GraphPath = new GraphicsPath();
             int EndArc = Curve * 2;
 
-            GraphPath.AddArc(new Rectangle(Rectangle.X, Rectangle.Y, 0 + EndArc, 0 + EndArc), -180, 90);
-            GraphPath.AddArc(new Rectangle(Rectangle.Width - EndArc + Rectangle.X, Rectangle.Y, 0 + EndArc, 0 + EndArc), -90, 90);
-            GraphPath.AddArc(new Rectangle(Rectangle.Width - EndArc + Rectangle.X, Rectangle.Height - EndArc + Rectangle.Y, 0 + EndArc, 0 + EndArc), 0, 90);
-            GraphPath.AddArc(new Rectangle(Rectangle.X, Rectangle.Height - EndArc + Rectangle.Y, 0 + EndArc, 0 + EndArc), 90, 90);
+            GraphPath.AddArc(new Rectangle(Rectangle.X, Rectangle.Y, EndArc, EndArc), -180, 90);
+            GraphPath.AddArc(new Rectangle(Rectangle.Width - EndArc + Rectangle.X, Rectangle.Y, EndArc, EndArc), -90, 90);
+            GraphPath.AddArc(new Rectangle(Rectangle.Width - EndArc + Rectangle.X, Rectangle.Height - EndArc + Rectangle.Y, EndArc, EndArc), 0, 90);
+            GraphPath.AddArc(new Rectangle(Rectangle.X, Rectangle.Height - EndArc + Rectangle.Y, EndArc, EndArc), 90, 90);
             GraphPath.AddLine(new Point(Rectangle.X, Rectangle.Height - EndArc + Rectangle.Y), new Point(Rectangle.X, Curve + Rectangle.Y));
             return GraphPath;
         }
